@@ -606,7 +606,17 @@ namespace DeskUpdate.Notifier
         /// </summary>
         internal static void SetFileAccessControl(string fileName)
         {
-            FileSecurity fileSecurity = File.GetAccessControl(fileName);
+            FileSecurity fileSecurity;
+            try
+            {
+                fileSecurity = File.GetAccessControl(fileName);
+            }
+            catch (PlatformNotSupportedException ex)
+            {
+                // No Windows ACLs on this platform: the file keeps the access it was created with.
+                _log.Warn("Could not set the access control of " + fileName, ex);
+                return;
+            }
             // The rule is added to the existing ACL, and existing rules are kept.
             fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
             File.SetAccessControl(fileName, fileSecurity);
