@@ -48,6 +48,15 @@ namespace DeskUpdate.Notifier.Tests
         }
 
         /// <summary>
+        /// Leaves the consent question unanswered, with the first start 49 hours back, so it is asked.
+        /// </summary>
+        internal static void Unanswered()
+        {
+            File.Delete(WebStatus);
+            Set("FirstStartup", DateTime.Now.AddHours(-49).ToString());
+        }
+
+        /// <summary>
         /// Writes a registry value, or deletes it for null, and flushes it for other processes.
         /// </summary>
         internal static void Set(string name, object value)

@@ -60,8 +60,7 @@ namespace DeskUpdate.Notifier.Tests
         [Fact]
         public void Consent_Yes_Stores01AndGoesOn()
         {
-            File.Delete(Host.WebStatus);
-            Host.Set("FirstStartup", DateTime.Now.AddHours(-49).ToString());
+            Host.Unanswered();
             Host.WriteScanResult("P1");
             using (NotifierRun run = NotifierRun.Start())
             {
@@ -77,8 +76,7 @@ namespace DeskUpdate.Notifier.Tests
         [Fact]
         public void Consent_No_Stores00AndExits()
         {
-            File.Delete(Host.WebStatus);
-            Host.Set("FirstStartup", DateTime.Now.AddHours(-49).ToString());
+            Host.Unanswered();
             using (NotifierRun run = NotifierRun.Start())
             {
                 run.ClickDialog("btnNo");

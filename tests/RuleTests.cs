@@ -65,8 +65,7 @@ namespace DeskUpdate.Notifier.Tests
         [Fact]
         public void ConsentDialog_RefusesEveryCloseButYesOrNo()
         {
-            File.Delete(Host.WebStatus);
-            Host.Set("FirstStartup", DateTime.Now.AddHours(-49).ToString());
+            Host.Unanswered();
             using (NotifierRun run = NotifierRun.Start())
             {
                 run.CloseDialog();
