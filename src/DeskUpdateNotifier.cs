@@ -164,6 +164,7 @@ namespace DeskUpdate.Notifier
                     if (key != null)
                     {
                         string firstStartup = (string)key.GetValue("FirstStartup");
+                        key.Close();
                         if (firstStartup != null && DateTime.TryParse(firstStartup, out DateTime dt))
                         {
                             // The dialog appears only once 48 hours have passed since
@@ -271,6 +272,7 @@ namespace DeskUpdate.Notifier
                         fs.Write(write, 0, write.Length);
                         fs.Close();
                     }
+                    askedForPermission = true;
                 }
                 catch (IOException ex)
                 {
@@ -283,7 +285,6 @@ namespace DeskUpdate.Notifier
                     // After No the notifier exits once the answer has been stored.
                     Application.Exit();
                 }
-                askedForPermission = true;
             }
         }
 
@@ -408,13 +409,16 @@ namespace DeskUpdate.Notifier
             doc.XmlResolver = null;
             doc.Load(deskUpdateScanResultXml);
             XmlNodeList packageNodes = doc.SelectNodes("/DeskUpdateScanResult/Packages/Package");
-            foreach (XmlNode n in packageNodes)
+            lock (syncObject)
             {
-                if (n.Attributes["ID"] != null)
+                foreach (XmlNode n in packageNodes)
                 {
-                    if (!knownPackageIDs.ContainsKey(n.Attributes["ID"].Value))
+                    if (n.Attributes["ID"] != null)
                     {
-                        knownPackageIDs.Add(n.Attributes["ID"].Value, null);
+                        if (!knownPackageIDs.ContainsKey(n.Attributes["ID"].Value))
+                        {
+                            knownPackageIDs.Add(n.Attributes["ID"].Value, null);
+                        }
                     }
                 }
             }
@@ -448,6 +452,7 @@ namespace DeskUpdate.Notifier
             if (key != null)
             {
                 string installPath = (string)key.GetValue("InstallPath");
+                key.Close();
                 if (installPath != null)
                 {
                     Process[] deskUpdateProcesses = Process.GetProcessesByName("DeskUpdate");
