@@ -96,7 +96,7 @@ namespace DeskUpdate.Notifier
             // Read DeskUpdateNotifier.xml
             ReadKnownPackageIDs();
             // Check if DeskUpdateScanResult.xml exists
-            CheckDeskUpdateNotifierXml();
+            CheckDeskUpdateScanResultXml();
             // Start
             timer_Tick(this, null);
             // Start a timer, checking if there are new packages.
@@ -290,19 +290,19 @@ namespace DeskUpdate.Notifier
 
         private void fsw_Renamed(object sender, RenamedEventArgs e)
         {
-            CheckDeskUpdateNotifierXml();
+            CheckDeskUpdateScanResultXml();
         }
 
         private void fsw_Changed(object sender, FileSystemEventArgs e)
         {
-            CheckDeskUpdateNotifierXml();
+            CheckDeskUpdateScanResultXml();
         }
 
         /// <summary>
         /// Runs on a watcher thread and once from the constructor. The state is reset first, so a
         /// missing, empty or unreadable file leaves the icon hidden.
         /// </summary>
-        private void CheckDeskUpdateNotifierXml()
+        private void CheckDeskUpdateScanResultXml()
         {
             fsw.EnableRaisingEvents = false;
             lock (syncObject)
