@@ -1,8 +1,5 @@
-using Microsoft.Win32.SafeHandles;
 using System;
 using System.Runtime.InteropServices;
-using System.Security;
-using System.Security.Principal;
 
 namespace DeskUpdate.Notifier
 {
